@@ -1,0 +1,7 @@
+namespace Clients.ZendeNix.Models
+{
+    public class ReturnResponse : ResponseBase
+    {
+        
+    }
+}
