@@ -53,6 +53,10 @@ namespace Clients.ZendeNix.Tests
             Assert.True(callback.Result);
             Assert.Equal(420, callback.DataPay.TotalCost);
 
+            var closedWithoutMessage = Task.Run(() => client.SubscrubeOnPayCallback(payment.DataSocket.WebWocketServer, "unknown-sale-token", response => { }, new ManualResetEvent(false)));
+
+            Assert.Same(closedWithoutMessage, await Task.WhenAny(closedWithoutMessage, Task.Delay(TimeSpan.FromSeconds(5))));
+
             var check = client.CheckPayment(payment.SaleToken);
 
             Assert.Equal(1, check.Status);

@@ -191,6 +191,8 @@ namespace Clients.ZendeNix.Payment
 
                 client.DisconnectionHappened.Subscribe(info =>
                 {
+                    exitEvent.Set();
+
                     if (info.Exception != null)
                     {
                         Logger?.Error(info.Exception, "Disconnection happened: {ErrorMessage}", info.Exception.Message);
