@@ -12,7 +12,7 @@ namespace Clients.ZendeNix.Pos
 {
     public class PosClient : IPosClient
     {
-        private readonly RestClient _clients;
+        private readonly RestClient _restClient;
         private readonly ILogger _logger;
 
         private const string PosListPath = "api/s1/accounts";
@@ -35,12 +35,12 @@ namespace Clients.ZendeNix.Pos
                 ConfigureMessageHandler = configureMessageHandler,
             };
 
-            _clients = new RestClient(restOptions)
+            _restClient = new RestClient(restOptions)
             {
                 Authenticator = new Base.Authenticator(settings.ApiKey, settings.UserToken)
             };
 
-            _clients.UseNewtonsoftJson();
+            _restClient.UseNewtonsoftJson();
         }
 
         public List<PosResponse> GetPosList()
@@ -54,7 +54,7 @@ namespace Clients.ZendeNix.Pos
                     Timeout = (int)TimeSpan.FromSeconds(10).TotalMilliseconds
                 };
 
-                var response = _clients.Execute<List<PosResponse>>(request, _logger);
+                var response = _restClient.Execute<List<PosResponse>>(request, _logger);
 
                 if (!response.IsSuccessful)
                 {
@@ -82,7 +82,7 @@ namespace Clients.ZendeNix.Pos
                     Timeout = (int)TimeSpan.FromSeconds(10).TotalMilliseconds
                 }.AddJsonBody(new { pos_name = posName }, "application/json");
 
-                var response = _clients.Execute<PosResponse>(request, _logger);
+                var response = _restClient.Execute<PosResponse>(request, _logger);
 
                 if (!response.IsSuccessful)
                 {
