@@ -103,15 +103,11 @@ namespace Clients.ZendeNix.Extensions
             }
             catch (Exception e)
             {
-                var response = new RestResponse<T>()
+                return restResponse = new RestResponse<T>()
                 {
                     ErrorException = e,
                     ErrorMessage = e.Message
                 };
-
-                restResponse = response;
-
-                return response;
             }
             finally
             {
@@ -141,15 +137,11 @@ namespace Clients.ZendeNix.Extensions
             }
             catch (Exception e)
             {
-                var response = new RestResponse()
+                return restResponse = new RestResponse()
                 {
                     ErrorException = e,
                     ErrorMessage = e.Message
                 };
-
-                restResponse = response;
-
-                return response;
             }
             finally
             {
