@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.WebSockets;
 using System.Reactive.Linq;
+using System.Threading;
 using Clients.ZendeNix.Enums;
 using Clients.ZendeNix.Extensions;
 using Clients.ZendeNix.Models;
@@ -178,7 +179,7 @@ namespace Clients.ZendeNix.Payment
             }
         }
 
-        public void SubscrubeOnPayCallback(string socketServer, string saleToken, Action<OnPayCallbackResponce> callback, System.Threading.ManualResetEvent exitEvent)
+        public void SubscrubeOnPayCallback(string socketServer, string saleToken, Action<OnPayCallbackResponce> callback, ManualResetEvent exitEvent)
         {
             var callbackRequest = new OnPayCallbackRequest {SaleToken = saleToken};
 
@@ -203,7 +204,7 @@ namespace Clients.ZendeNix.Payment
                 });
                 
                 client.MessageReceived
-                    .Where(msg => msg.MessageType == System.Net.WebSockets.WebSocketMessageType.Text)
+                    .Where(msg => msg.MessageType == WebSocketMessageType.Text)
                     .Subscribe(msg =>
                     {
                         Logger?.Information("OnEvent: {Data}", msg.Text);
